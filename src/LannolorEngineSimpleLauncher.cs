@@ -292,7 +292,7 @@ namespace LANNOLOR.Mesh.EditingModule
                     {
                         CreateNoWindow = true,
                         UseShellExecute = false,
-                        FileName = engineName,
+                        FileName = enginePath,
                         Arguments = extraArguments + " \"" + Path.GetFileName(setup) + "\"",
                         WorkingDirectory = Directory.GetParent(setup).FullName
                     };
