@@ -20,13 +20,14 @@ namespace LANNOLOR.Mesh.EditingModule.Tests
         }
 
         /// <summary>
-        /// A new folder that is the installation root, with the engine stand-in in its bin/.
+        /// A new folder that is the installation root, with the engine stand-in and the test
+        /// engine engine.sh in its bin/.
         /// </summary>
         public static string CreateInstallation()
         {
             string root = Create();
             string bin = Directory.CreateDirectory(Path.Combine(root, "bin")).FullName;
-            foreach (var file in new[] { "MEInterpolation.exe", "LANNOLOR.Stubs.dll" })
+            foreach (var file in new[] { "MEInterpolation.exe", "LANNOLOR.Stubs.dll", "engine.sh" })
             {
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file), Path.Combine(bin, file));
             }
