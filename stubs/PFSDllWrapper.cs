@@ -37,10 +37,10 @@ namespace LANNOLOR.PFS
             public Keyword LastKeyword;
         }
 
-        private static readonly Dictionary<IntPtr, object> _handles = new Dictionary<IntPtr, object>();
+        private static readonly Dictionary<IntPtr, Section> _handles = new Dictionary<IntPtr, Section>();
         private static long _nextHandle;
 
-        private static IntPtr NewHandle(object value)
+        private static IntPtr NewHandle(Section value)
         {
             lock (_handles)
             {
@@ -50,11 +50,11 @@ namespace LANNOLOR.PFS
             }
         }
 
-        private static T Get<T>(IntPtr handle) where T : class
+        private static T Get<T>(IntPtr handle) where T : Section
         {
             lock (_handles)
             {
-                object value;
+                Section value;
                 return _handles.TryGetValue(handle, out value) ? value as T : null;
             }
         }
@@ -71,7 +71,7 @@ namespace LANNOLOR.PFS
             lock (_handles)
             {
                 var document = Get<Document>(pfsFile);
-                foreach (var handle in _handles.Where(h => Root((Section)h.Value) == document).Select(h => h.Key).ToList())
+                foreach (var handle in _handles.Where(h => Root(h.Value) == document).Select(h => h.Key).ToList())
                 {
                     _handles.Remove(handle);
                 }
