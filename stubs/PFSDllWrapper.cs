@@ -233,8 +233,8 @@ namespace LANNOLOR.PFS
 
         public static IntPtr pfsTargetByNameNum(IntPtr pfsFile, string name, int number)
         {
-            var document = Get<Document>(pfsFile);
-            return document == null ? IntPtr.Zero : ChildByNameNum(document, name, number);
+            // A file is the root section that holds the targets.
+            return pfsSectionByNameNum(pfsFile, name, number);
         }
 
         /// <summary>
