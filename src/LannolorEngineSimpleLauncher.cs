@@ -155,11 +155,13 @@ namespace LANNOLOR.Mesh.EditingModule
             // Nothing happens when the setup file does not exist; no status callback is raised.
             if (File.Exists(SetupFilePath))
             {
-                // A previous engine is killed outright, not soft-ended, before a new monitor
-                // thread starts.
+                // A previous engine is killed outright, not soft-ended, and its monitor thread
+                // raises SimEnd and ends before a new monitor thread starts.
                 if (_engineProcess != null)
                 {
                     End(false);
+                    if (_engineControlthread != Thread.CurrentThread)
+                        _engineControlthread.Join();
                     _engineProcess.Close();
                 }
                 _engineControlthread = new Thread(EngineRunning);
@@ -221,6 +223,7 @@ namespace LANNOLOR.Mesh.EditingModule
                 // suspended.
                 if (SuspendThread(pOpenThread) < 0)
                     IsEngineSuspend = false;
+                CloseHandle(pOpenThread);
             }
         }
 
@@ -244,6 +247,7 @@ namespace LANNOLOR.Mesh.EditingModule
 
                 if (ResumeThread(pOpenThread) < 0)
                     IsEngineSuspend = true;
+                CloseHandle(pOpenThread);
             }
         }
 
@@ -255,6 +259,9 @@ namespace LANNOLOR.Mesh.EditingModule
 
         [DllImport("kernel32.dll")]
         private static extern int ResumeThread(IntPtr hThread);
+
+        [DllImport("kernel32.dll")]
+        private static extern bool CloseHandle(IntPtr hObject);
         
         /// <summary>
         /// Runs on the monitor thread. ProcessId -1 launches a new engine; any other value attaches
@@ -318,7 +325,7 @@ namespace LANNOLOR.Mesh.EditingModule
                 }
 
                 ProcessId = _engineProcess.Id;
-                EngineStatusCB(EngineStatusType.SimStart);
+                EngineStatusCB?.Invoke(EngineStatusType.SimStart);
 
                 fm_log = new FileMonitor(Path.ChangeExtension(setup, ".log"));
                 fp_log = new FileMonitor(Path.ChangeExtension(setup, "._spi_"));
@@ -327,20 +334,20 @@ namespace LANNOLOR.Mesh.EditingModule
                 do
                 {
                     sa = fm_log.ReadFile();
-                    EngineRTInfoCB(EngineRTInfoType.LogUpdate, sa);
+                    EngineRTInfoCB?.Invoke(EngineRTInfoType.LogUpdate, sa);
                     sa = fp_log.ReadFile();
-                    EngineRTInfoCB(EngineRTInfoType.ProgreUpdate, sa);
+                    EngineRTInfoCB?.Invoke(EngineRTInfoType.ProgreUpdate, sa);
                 }
                 while (!_engineProcess.WaitForExit(UpdateFrequencyMilliSeconds));
 
                 // One last read picks up lines written between the final poll and process exit,
                 // before SimEnd is raised.
                 sa = fm_log.ReadFile();
-                EngineRTInfoCB(EngineRTInfoType.LogUpdate, sa);
+                EngineRTInfoCB?.Invoke(EngineRTInfoType.LogUpdate, sa);
                 sa = fp_log.ReadFile();
-                EngineRTInfoCB(EngineRTInfoType.ProgreUpdate, sa);
+                EngineRTInfoCB?.Invoke(EngineRTInfoType.ProgreUpdate, sa);
 
-                EngineStatusCB(EngineStatusType.SimEnd);
+                EngineStatusCB?.Invoke(EngineStatusType.SimEnd);
                 File.Delete(Path.ChangeExtension(setup, "._kill_"));
             }
             catch (Exception e)

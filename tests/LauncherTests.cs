@@ -57,6 +57,34 @@ namespace LANNOLOR.Mesh.EditingModule.Tests
         }
 
         [Fact]
+        public void StartRunsToTheEndWithOnlyTheStatusHandler()
+        {
+            var launcher = new LannolorEngineSimpleLauncher(_launcher.SetupFilePath, "engine.sh");
+            launcher.EngineStatusCB += type => (type == EngineStatusType.SimStart ? _started : _ended).Set();
+            launcher.Start();
+
+            Assert.True(_ended.Wait(Timeout));
+        }
+
+        [Fact]
+        public void StartAgainKillsTheFollowedEngineAndFollowsTheNewOne()
+        {
+            StartWaitingEngine();
+            int first = _launcher.ProcessId;
+            _started.Reset();
+
+            _launcher.Start();
+
+            Assert.True(_ended.Wait(Timeout));
+            Assert.True(_started.Wait(Timeout));
+            Assert.NotEqual(first, _launcher.ProcessId);
+            Assert.True(_launcher.IsEngineRunning);
+            _ended.Reset();
+            _launcher.End(true);
+            Assert.True(_ended.Wait(Timeout));
+        }
+
+        [Fact]
         public void StartWithProcessIdFollowsTheRunningEngineToItsEnd()
         {
             var engine = Process.Start(new ProcessStartInfo(Path.Combine(_root, "bin", "engine.sh"), "-wait run.input") { UseShellExecute = false, WorkingDirectory = _root });
