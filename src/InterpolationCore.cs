@@ -131,15 +131,21 @@ namespace LANNOLOR.Mesh.EditingModule
 
             // Delete output file if it exist
             string outputFile = Path.ChangeExtension(filename, "output");
-            // Removing old output means a result from an earlier run cannot be read back as this
-            // run's result.
-            if (File.Exists(outputFile))
+            try
             {
-                File.Delete(outputFile);
-            }
+                // Removing old output means a result from an earlier run cannot be read back as this
+                // run's result.
+                if (File.Exists(outputFile))
+                {
+                    File.Delete(outputFile);
+                }
 
-            PFSDllWrapper.pfsWrite(pfsFile, filename);
-            PFSDllWrapper.pfsClose(ref pfsFile);
+                PFSDllWrapper.pfsWrite(pfsFile, filename);
+            }
+            finally
+            {
+                PFSDllWrapper.pfsClose(ref pfsFile);
+            }
         }
 
         public static void WriteInputFile(string filename, IGridContainer gridData, IInterpolationOptionDef interpolationOption, IPrioritizeDataOption prioritizeData, IScatterDataFileList scatterData)
@@ -198,13 +204,19 @@ namespace LANNOLOR.Mesh.EditingModule
 
             // Delete output file if it exist
             string outputFile = Path.ChangeExtension(filename, "output");
-            if (File.Exists(outputFile))
+            try
             {
-                File.Delete(outputFile);
-            }
+                if (File.Exists(outputFile))
+                {
+                    File.Delete(outputFile);
+                }
 
-            PFSDllWrapper.pfsWrite(pfsFile, filename);
-            PFSDllWrapper.pfsClose(ref pfsFile);
+                PFSDllWrapper.pfsWrite(pfsFile, filename);
+            }
+            finally
+            {
+                PFSDllWrapper.pfsClose(ref pfsFile);
+            }
         }
 
 
