@@ -38,11 +38,11 @@ namespace LANNOLOR.Mesh.EditingModule
                 var sb = new System.Text.StringBuilder();
                 byte[] b = new byte[1024];
                 int read;
-                while ((read = _fs.Read(b, 0, 1024)) != 0)
+                while ((read = _fs.Read(b, 0, b.Length)) != 0)
                 {
-                    System.Text.ASCIIEncoding encuoding = new System.Text.ASCIIEncoding();
+                    System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
                     // Bytes outside ASCII decode as '?'.
-                    sb.Append(encuoding.GetString(b, 0, read));
+                    sb.Append(encoding.GetString(b, 0, read));
                     b = new byte[1024];
                 }
                 if (sb.Length > 0)
