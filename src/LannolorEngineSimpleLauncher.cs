@@ -32,7 +32,7 @@ namespace LANNOLOR.Mesh.EditingModule
         }
 
         private Process _engineProcess;
-        private Thread _engineControlthread;
+        private Thread _engineControlThread;
 
 
         public string SetupFilePath { get; set; }
@@ -145,7 +145,7 @@ namespace LANNOLOR.Mesh.EditingModule
             ProcessId = -1;
             UpdateFrequencyMilliSeconds = 300;
             _engineProcess = null;
-            _engineControlthread = null;
+            _engineControlThread = null;
             IsEngineSuspend = false;
             ExtraArguments = new List<string>();
         }
@@ -160,22 +160,22 @@ namespace LANNOLOR.Mesh.EditingModule
                 if (_engineProcess != null)
                 {
                     End(false);
-                    if (_engineControlthread != Thread.CurrentThread)
-                        _engineControlthread.Join();
+                    if (_engineControlThread != Thread.CurrentThread)
+                        _engineControlThread.Join();
                     _engineProcess.Close();
                 }
-                _engineControlthread = new Thread(EngineRunning);
-                _engineControlthread.Start();
+                _engineControlThread = new Thread(EngineRunning);
+                _engineControlThread.Start();
             }
         }
 
         public void StopMonitor()
         {
-            if (_engineControlthread != null && _engineControlthread.ThreadState != System.Threading.ThreadState.Stopped)
+            if (_engineControlThread != null && _engineControlThread.ThreadState != System.Threading.ThreadState.Stopped)
             {
                 // Abort ends the monitor loop; the engine process itself is left running.
-                _engineControlthread.Abort();
-                _engineControlthread.Join();
+                _engineControlThread.Abort();
+                _engineControlThread.Join();
             }
         }
 
@@ -271,8 +271,8 @@ namespace LANNOLOR.Mesh.EditingModule
         private void EngineRunning()
         {
             _engineProcess = null;
-            FileMonitor fm_log = null;
-            FileMonitor fp_log = null;
+            FileMonitor logMonitor = null;
+            FileMonitor progressMonitor = null;
             try
             {
                 string setup = SetupFilePath;
@@ -327,24 +327,24 @@ namespace LANNOLOR.Mesh.EditingModule
                 ProcessId = _engineProcess.Id;
                 EngineStatusCB?.Invoke(EngineStatusType.SimStart);
 
-                fm_log = new FileMonitor(Path.ChangeExtension(setup, ".log"));
-                fp_log = new FileMonitor(Path.ChangeExtension(setup, "._spi_"));
+                logMonitor = new FileMonitor(Path.ChangeExtension(setup, ".log"));
+                progressMonitor = new FileMonitor(Path.ChangeExtension(setup, "._spi_"));
                 
                 string[] sa;
                 do
                 {
-                    sa = fm_log.ReadFile();
+                    sa = logMonitor.ReadFile();
                     EngineRTInfoCB?.Invoke(EngineRTInfoType.LogUpdate, sa);
-                    sa = fp_log.ReadFile();
+                    sa = progressMonitor.ReadFile();
                     EngineRTInfoCB?.Invoke(EngineRTInfoType.ProgreUpdate, sa);
                 }
                 while (!_engineProcess.WaitForExit(UpdateFrequencyMilliSeconds));
 
                 // One last read picks up lines written between the final poll and process exit,
                 // before SimEnd is raised.
-                sa = fm_log.ReadFile();
+                sa = logMonitor.ReadFile();
                 EngineRTInfoCB?.Invoke(EngineRTInfoType.LogUpdate, sa);
-                sa = fp_log.ReadFile();
+                sa = progressMonitor.ReadFile();
                 EngineRTInfoCB?.Invoke(EngineRTInfoType.ProgreUpdate, sa);
 
                 EngineStatusCB?.Invoke(EngineStatusType.SimEnd);
@@ -361,10 +361,10 @@ namespace LANNOLOR.Mesh.EditingModule
             {
                 // ProcessId is reset to -1 only when both monitors were created. After an earlier
                 // failure it keeps the attached or started id.
-                if (fm_log != null && fp_log !=null)
+                if (logMonitor != null && progressMonitor != null)
                 {
-                    fm_log.CloseFile();
-                    fp_log.CloseFile();
+                    logMonitor.CloseFile();
+                    progressMonitor.CloseFile();
                     ProcessId = -1;
                 }
             }
