@@ -24,11 +24,10 @@ namespace LANNOLOR.Mesh.EditingModule
 
         public static void InterpolateMesh(IMeshTopoData meshData)
         {
-            string engineName = "MEInterpolation.exe";
             // Start returns at once; _mesh or _grid is filled later by ReadOutput from StatusCB.
             // The setup path is the input file with extension ".input", and the output path uses
             // ".output".
-            var engine = new LannolorEngineSimpleLauncher(Path.ChangeExtension(_interpolationInput, "input"), engineName);
+            var engine = new LannolorEngineSimpleLauncher(Path.ChangeExtension(_interpolationInput, "input"), "MEInterpolation.exe");
 
             _interpolationOutput = Path.ChangeExtension(_interpolationInput, "output");
 
@@ -43,8 +42,7 @@ namespace LANNOLOR.Mesh.EditingModule
 
         public static void InterpolateGrid(IGridTopoData gridTopoData)
         {
-            string engineName = "MEInterpolation.exe";
-            var engine = new LannolorEngineSimpleLauncher(Path.ChangeExtension(_interpolationInput, "input"), engineName);
+            var engine = new LannolorEngineSimpleLauncher(Path.ChangeExtension(_interpolationInput, "input"), "MEInterpolation.exe");
 
             _interpolationOutput = Path.ChangeExtension(_interpolationInput, "output");
 
@@ -232,16 +230,16 @@ namespace LANNOLOR.Mesh.EditingModule
             {
                 pfs = PFSDllWrapper.pfsLoadFile(_interpolationOutput, true);
 
-                var targetHandler = PFSDllWrapper.pfsTargetByNameNum(pfs, "MEINTERPOLATION_DATA", 1);
-                if (targetHandler == IntPtr.Zero)
+                var targetHandle = PFSDllWrapper.pfsTargetByNameNum(pfs, "MEINTERPOLATION_DATA", 1);
+                if (targetHandle == IntPtr.Zero)
                     return;
 
-                IntPtr sectionHandler = PFSDllWrapper.pfsSectionByNameNum(targetHandler, "MESH", 1);
-                if (sectionHandler == IntPtr.Zero)
+                IntPtr sectionHandle = PFSDllWrapper.pfsSectionByNameNum(targetHandle, "MESH", 1);
+                if (sectionHandle == IntPtr.Zero)
                     return;
 
-                int nodeCount = PFSDllWrapper.pfsGetKeywordParam<int>(sectionHandler, "Node_Count", 1, 1, 0);
-                int maxNodeCount = PFSDllWrapper.pfsGetKeywordParam<int>(sectionHandler, "Max_Node_Count", 1, 1, 0);
+                int nodeCount = PFSDllWrapper.pfsGetKeywordParam<int>(sectionHandle, "Node_Count", 1, 1, 0);
+                int maxNodeCount = PFSDllWrapper.pfsGetKeywordParam<int>(sectionHandle, "Max_Node_Count", 1, 1, 0);
 
                 int nodeKW = 0;
                 // Starting at maxNodeCount makes the first node load Nodes_1.
@@ -260,7 +258,7 @@ namespace LANNOLOR.Mesh.EditingModule
                         {
                             nodeKW++;
                             string key = string.Format("Nodes_{0}", nodeKW);
-                            string vals = PFSDllWrapper.pfsGetKeywordParam<string>(sectionHandler, key, 1, 1, "");
+                            string vals = PFSDllWrapper.pfsGetKeywordParam<string>(sectionHandle, key, 1, 1, "");
                             nodePerLineIndex = 0;
                             strValues = vals.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             nodePerKWIndex = 0;
@@ -285,7 +283,7 @@ namespace LANNOLOR.Mesh.EditingModule
                         {
                             nodeKW++;
                             string key = string.Format("Nodes_{0}", nodeKW);
-                            string vals = PFSDllWrapper.pfsGetKeywordParam<string>(sectionHandler, key, 1, 1, "");
+                            string vals = PFSDllWrapper.pfsGetKeywordParam<string>(sectionHandle, key, 1, 1, "");
                             nodePerLineIndex = 0;
                             strValues = vals.Split(new [] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                             nodePerKWIndex = 0;
