@@ -8,8 +8,8 @@ namespace LANNOLOR.Flooding.Interface
 
         IGridContainer GridContainer { get; set; }
 
-        void InterpolateMesh(string interplationPath = null);
+        void InterpolateMesh(string interpolationPath = null);
 
-        void InterpolateGrid(string interplationPath = null);
+        void InterpolateGrid(string interpolationPath = null);
     }
 }
